@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DwrUtility;
+using LiteDB;
+using Tool.Models;
+
+namespace Tool.DataAccess
+{
+    /// <summary>
+    /// Base for collection stores keyed by the int _id from IDb; each call opens the database file,
+    /// runs one action and disposes it.
+    /// </summary>
+    internal abstract class BaseData<T> where T : IDb
+    {
+        /// <param name="connectionString">连接字符串</param>
+        /// <param name="log">日志方法</param>
+        protected BaseData(string connectionString, Action<string> log)
+        {
+            ConnectionString = connectionString;
+            // LiteDB logger at full level, forwarding messages to the supplied delegate.
+            this.Logger = new LiteDB.Logger(LiteDB.Logger.FULL, log);
+            // Makes sure the folder of the database file exists before the first open.
+            connectionString.CreateDirByFilePath();
+        }
+
+        private string ConnectionString { get; }
+
+        /// <summary>
+        /// 日志
+        /// </summary>
+        private LiteDB.Logger Logger { get; }
+
+        public void Db(Action<LiteCollection<T>> action)
+        {
+            // Obj is static, so calls are serialised across every BaseData subclass and every T,
+            // not per file.
+            lock (Obj)
+            {
+                using (var db = new LiteDatabase(ConnectionString, null, Logger))
+                {
+                    var dbV = db.GetCollection<T>();
+                    try
+                    {
+                        // Any exception from the action is swallowed, so callers cannot tell a
+                        // failed write from a successful one.
+                        action.Invoke(dbV);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        public TReturn Db<TReturn>(Func<LiteCollection<T>, TReturn> func)
+        {
+            lock (Obj)
+            {
+                using (var db = new LiteDatabase(ConnectionString, null, Logger))
+                {
+                    var dbV = db.GetCollection<T>();
+                    try
+                    {
+                        return func.Invoke(dbV);
+                    }
+                    catch (Exception)
+                    {
+                        // On failure the caller gets default(TReturn): false, 0 or null, the same
+                        // values as an empty or missing result.
+                        return default(TReturn);
+                    }
+                }
+            }
+        }
+
+
+        public T Get(BsonValue id)
+        {
+            return Db(db => db.FindById(id));
+        }
+
+        public List<T> GetList()
+        {
+            return Db(db => db.FindAll().ToList());
+        }
+
+        public bool Add(T m)
+        {
+            // A null entity counts as success and nothing is written.
+            if (m == null)
+                return true;
+            return Db(db =>
+            {
+                // Writes the generated id back onto the entity so later Update and Upsert calls
+                // can target it.
+                m._id = (int)db.Insert(m);
+                return m._id > 0;
+            });
+        }
+
+        public bool Add(List<T> list)
+        {
+            if (list == null || list.Count == 0)
+                return true;
+
+            // Distinct uses the entity's own equality, so with reference equality only the same
+            // object listed twice is dropped.
+            var listNew = list.Distinct().ToList();
+            // Success means every distinct item was inserted; a swallowed exception yields 0,
+            // which only matches an empty list.
+            return Db(db => db.InsertBulk(listNew, 5000)) == listNew.Count;
+        }
+
+        public bool Update(T m)
+        {
+            if (m == null)
+                return true;
+            return Db(db => db.Update(m._id, m));
+        }
+
+        public bool Update(List<T> list)
+        {
+            if (list == null || list.Count == 0)
+                return true;
+            var listNew = list.Distinct().ToList();
+            return Db(db => db.Update(listNew)) == listNew.Count;
+        }
+
+
+        public bool Upsert(T m)
+        {
+            if (m == null)
+                return true;
+            return Db(
+                db =>
+                {
+                    // An id above zero is treated as an existing row; if no such row exists,
+                    // Update returns false and nothing is inserted.
+                    if (m._id > 0)
+                    {
+                        return db.Update(m);
+                    }
+                    m._id = (int)db.Insert(m);
+                    return m._id > 0;
+                });
+        }
+
+        public bool Upsert(List<T> list)
+        {
+
+            if (list == null || list.Count == 0)
+                return true;
+            var listNew = list.Distinct().ToList();
+            return Db(db =>
+            {
+                var defaultT = default(T);
+                // Loads the whole collection to decide which items already exist, so cost grows
+                // with stored rows.
+                var sqlite = db.FindAll().ToList();
+                // Items whose _id matches a stored row are updated; the rest are inserted.
+                var updateListData = listNew.Join(sqlite, p => p._id, p => p._id, (p, q) => new
+                {
+                    p = p,
+                    q = q
+                }).Where(m => !m.q.Equals(defaultT)).Select(m => (m.p)).ToList();
+
+                var insertListData = listNew.GroupJoin(updateListData, ls => ls._id, ud => ud._id, (ls, temp) => new
+                {
+                    ls = ls,
+                    temp = temp
+                }).Where(a => !a.temp.Any()).Select(a => a.ls).ToList();
+
+
+                int count = 0;
+                if (insertListData.Count > 0)
+                {
+                    insertListData.ForEach(p =>
+                    {
+                        // Resetting _id to 0 lets LiteDB assign a fresh auto id instead of reusing
+                        // a stale one.
+                        if (p._id > 0)
+                        {
+                            p._id = 0;
+                        }
+                    });
+                    count += db.InsertBulk(insertListData, 5000);
+                }
+                if (updateListData.Count > 0)
+                {
+                    count += db.Update(updateListData);
+                }
+                // Returns true only when inserts plus updates cover every distinct item, e.g. 3
+                // inserted + 2 updated for 5 items.
+                return count;
+            }) == listNew.Count;
+        }
+
+        public bool Delete(BsonValue id)
+        {
+            return Db(db => db.Delete(id));
+        }
+
+        /// <summary>
+        /// 清除所有
+        /// </summary>
+        /// <returns>返回删除的条数</returns>
+        public int Trancate()
+        {
+            // Deletes every document and returns the count, or 0 on failure.
+            return Db(db => db.Delete(p => true));
+        }
+
+        /// <summary>
+        /// Keeps at most one document: clears the collection and then inserts m. Unlike the other
+        /// methods, null returns false.
+        /// </summary>
+        public bool Upone(T m)
+        {
+            if (m == null)
+                return false;
+
+
+            return Db(db =>
+            {
+                // Delete and insert are not in one transaction, so a failed insert leaves the
+                // collection empty.
+                db.Delete(p => true);
+                m._id = (int)db.Insert(m);
+                return m._id > 0;
+            });
+        }
+
+        private static readonly object Obj = new object();
+    }
+}
