@@ -18,26 +18,19 @@ namespace Tool.DataAccess
         protected BaseData(string connectionString, Action<string> log)
         {
             ConnectionString = connectionString;
-            // LiteDB logger at full level, forwarding messages to the supplied delegate.
-            this.Logger = new LiteDB.Logger(LiteDB.Logger.FULL, log);
             // Makes sure the folder of the database file exists before the first open.
             connectionString.CreateDirByFilePath();
         }
 
         private string ConnectionString { get; }
 
-        /// <summary>
-        /// 日志
-        /// </summary>
-        private LiteDB.Logger Logger { get; }
-
-        public void Db(Action<LiteCollection<T>> action)
+        public void Db(Action<ILiteCollection<T>> action)
         {
             // Obj is static, so calls are serialised across every BaseData subclass and every T,
             // not per file.
             lock (Obj)
             {
-                using (var db = new LiteDatabase(ConnectionString, null, Logger))
+                using (var db = new LiteDatabase(ConnectionString, null))
                 {
                     var dbV = db.GetCollection<T>();
                     try
@@ -53,11 +46,11 @@ namespace Tool.DataAccess
             }
         }
 
-        public TReturn Db<TReturn>(Func<LiteCollection<T>, TReturn> func)
+        public TReturn Db<TReturn>(Func<ILiteCollection<T>, TReturn> func)
         {
             lock (Obj)
             {
-                using (var db = new LiteDatabase(ConnectionString, null, Logger))
+                using (var db = new LiteDatabase(ConnectionString, null))
                 {
                     var dbV = db.GetCollection<T>();
                     try
@@ -208,7 +201,7 @@ namespace Tool.DataAccess
         public int Trancate()
         {
             // Deletes every document and returns the count, or 0 on failure.
-            return Db(db => db.Delete(p => true));
+            return Db(db => db.DeleteMany(p => true));
         }
 
         /// <summary>
@@ -225,7 +218,7 @@ namespace Tool.DataAccess
             {
                 // Delete and insert are not in one transaction, so a failed insert leaves the
                 // collection empty.
-                db.Delete(p => true);
+                db.DeleteMany(p => true);
                 m._id = (int)db.Insert(m);
                 return m._id > 0;
             });

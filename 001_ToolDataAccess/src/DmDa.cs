@@ -24,7 +24,7 @@ namespace Tool.DataAccess
             var ids = (list.Select(p => new BsonValue(p))).ToArray();
             // True only when every id in the list was deleted; duplicate ids in the list make the
             // counts differ.
-            return Db(db => db.Delete(Query.In("_id", ids)) == list.Count);
+            return Db(db => db.DeleteMany(Query.In("_id", ids)) == list.Count);
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Tool.DataAccess
         {
             // Opens the file with the given password and writes into the named collection rather
             // than the default one for Prs.
-            using (LiteDatabase db = new LiteDatabase(new FileDiskService(dbPath, false), null, password))
+            using (LiteDatabase db = new LiteDatabase(new ConnectionString { Filename = dbPath, Password = password }))
             {
                 // Each call appends a new entry with a random Guid, so earlier entries are kept.
                 db.GetCollection<Prs>(tabName).Insert(new Prs
