@@ -35,6 +35,7 @@ namespace StandIn
                 FileProvider = new PhysicalFileProvider(root),
                 ServeUnknownFileTypes = true
             });
+            app.UseRouting();
 
             app.MapPost("/translate", (HttpRequest request) =>
             {
