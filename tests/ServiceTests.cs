@@ -44,7 +44,7 @@ namespace Tool.Tests
         public ServiceTests(StandInFixture fixture)
         {
             _url = fixture.Url;
-            E.G10 = 1;
+            E.G10 = 2;
             Ind.RequestModel = new RequestModel { UserAgent = "test-agent" };
         }
 
@@ -112,7 +112,7 @@ namespace Tool.Tests
                 Assert.Equal("page", HttpFetcher.FetchWithCookie(page.Url, "ua1", "s=42").Content);
             Assert.Equal("s=42|ua1", seen);
 
-            using var slow = new Helper((c, n) => { Thread.Sleep(2500); return "late"; });
+            using var slow = new Helper((c, n) => { Thread.Sleep(4500); return "late"; });
             Assert.Null(HttpFetcher.FetchWithCookie(slow.Url, "ua1", "s=42"));
             Assert.Equal(2, slow.Count);
         }

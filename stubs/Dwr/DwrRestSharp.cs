@@ -1,7 +1,6 @@
 // Stand-in for the maker's DwrRestSharp library (not served): request settings and GET/POST over RestSharp 106,
 // and the HtmlSheet helpers that read a response's file type and charset.
 using System;
-using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using RestSharp;
