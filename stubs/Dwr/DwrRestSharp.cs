@@ -16,11 +16,9 @@ namespace DwrRestSharp
         public HttpParam(string cookie, string url)
         {
             Cookie = cookie;
-            Url = url;
         }
 
         public string Cookie { get; set; }
-        public string Url { get; set; }
         public string UserAgent { get; set; }
         public string Referer { get; set; }
         public string Accept { get; set; }
@@ -53,7 +51,7 @@ namespace DwrRestSharp
 
         private IRestResponse Execute(string url, RestRequest request)
         {
-            var client = new RestClient(url) { Timeout = _param.DownloadTimeout, ReadWriteTimeout = _param.DownloadTimeout };
+            var client = new RestClient(url) { Timeout = _param.DownloadTimeout };
             if (_param.UserAgent != null)
                 client.UserAgent = _param.UserAgent;
             if (!string.IsNullOrWhiteSpace(_param.ByteEncoding))
