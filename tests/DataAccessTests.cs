@@ -112,6 +112,12 @@ namespace Tool.Tests
             Assert.Equal("r", Assert.Single(new ResDa<D14>().GetListAndDelete()).PageUrl);
             Assert.False(File.Exists(E.D5 + Wa.Bx + Du.Fu));
             Assert.Empty(new ResDa<D14>().GetListAndDelete());
+
+            // A record that cannot be read fails the call and keeps the file.
+            using (var db = new LiteDatabase(E.D5 + Wa.Bx + Du.Fu))
+                db.GetCollection("D14").Insert(new BsonDocument { ["HttpStatusCode"] = "x" });
+            Assert.ThrowsAny<Exception>(() => new ResDa<D14>().GetListAndDelete());
+            Assert.True(File.Exists(E.D5 + Wa.Bx + Du.Fu));
         }
 
         [Fact]

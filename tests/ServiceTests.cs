@@ -98,8 +98,8 @@ namespace Tool.Tests
         public void CookieStringBecomesCookiesForTheHost()
         {
             var uri = new Uri("http://example.test/a/b");
-            var cookies = CookieHelper.ToCookieCollection(uri, "a=1; t=x=y; flag").GetCookies(uri);
-            Assert.Equal(("1", "x=y", ""), (cookies["a"].Value, cookies["t"].Value, cookies["flag"].Value));
+            var cookies = CookieHelper.ToCookieCollection(uri, "a=1; t=x=y; tok=ab==; flag; ").GetCookies(uri);
+            Assert.Equal(("1", "x=y", "ab==", ""), (cookies["a"].Value, cookies["t"].Value, cookies["tok"].Value, cookies["flag"].Value));
             Assert.Null(CookieHelper.ToCookieCollection(uri, " "));
         }
 

@@ -35,12 +35,13 @@ namespace Tool.DataAccess
                     var dbV = db.GetCollection<T>();
                     try
                     {
-                        // Any exception from the action is swallowed, so callers cannot tell a
-                        // failed write from a successful one.
+                        // Any exception from the action reaches the caller, so a failed write is
+                        // not taken for a successful one.
                         action.Invoke(dbV);
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
             }
@@ -59,9 +60,9 @@ namespace Tool.DataAccess
                     }
                     catch (Exception)
                     {
-                        // On failure the caller gets default(TReturn): false, 0 or null, the same
-                        // values as an empty or missing result.
-                        return default(TReturn);
+                        // On failure the exception reaches the caller, rather than false, 0 or
+                        // null, the same values as an empty or missing result.
+                        throw;
                     }
                 }
             }
@@ -100,8 +101,7 @@ namespace Tool.DataAccess
             // Distinct uses the entity's own equality, so with reference equality only the same
             // object listed twice is dropped.
             var listNew = list.Distinct().ToList();
-            // Success means every distinct item was inserted; a swallowed exception yields 0,
-            // which only matches an empty list.
+            // Success means every distinct item was inserted; a failure throws.
             return Db(db => db.InsertBulk(listNew, 5000)) == listNew.Count;
         }
 
@@ -200,7 +200,7 @@ namespace Tool.DataAccess
         /// <returns>返回删除的条数</returns>
         public int Trancate()
         {
-            // Deletes every document and returns the count, or 0 on failure.
+            // Deletes every document and returns the count; a failure throws.
             return Db(db => db.DeleteMany(p => true));
         }
 

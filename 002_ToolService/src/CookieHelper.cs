@@ -21,12 +21,12 @@ namespace Tool.Service
             var cookies = new CookieCollection();
 
             var domain = uri.Host;
-            var split = cookie.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var split = cookie.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             split.ForEach(item =>
             {
-                // Empty pieces are dropped, so "a==b" splits into "a" and "b", and a trailing "="
-                // leaves just the name.
-                var parts = item.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                // Empty pieces are kept, so doubled or trailing "=" in a value survive the rejoin
+                // below.
+                var parts = item.Split(new[] { '=' }, StringSplitOptions.None).ToList();
 
                 if (parts.Count == 1)
                 {
@@ -42,7 +42,7 @@ namespace Tool.Service
                 else if (parts.Count > 2)
                 {
                     // A value that itself holds "=" is rejoined, e.g. "t=x=y" gives name "t" and
-                    // value "x=y". Doubled or trailing "=" in the value are lost.
+                    // value "x=y", and "t=ab==" gives value "ab==".
                     var name = parts[0].Trim();
                     var valueParts = new System.Collections.Generic.List<string>();
                     for (var x = 1; x < parts.Count; x++)
