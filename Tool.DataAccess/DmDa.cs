@@ -1,43 +1,59 @@
 using System.Collections.Generic;
 using System.Linq;
-using LiteDB;
-using Tool.Common;
 using Tool.Models;
 
 namespace Tool.DataAccess
 {
-    internal class DmDa<T> : BaseData<T> where T : IDb
+    internal class DmDa
     {
-        /// <summary>
-        /// File path is built from E.D5, Ind.TempSaveDir and Sn.Rm.
-        /// </summary>
-        private static string DbName => E.D5 + Ind.TempSaveDir + Sn.Rm;
 
-        public DmDa() : base(DbName, null)
+        private static readonly object Obj = new object();
+
+        internal void InsertBulk<T>(List<T> lists) where T : IDb
         {
-
+            lock (Obj)
+            {
+                DmDa<T> dataAccess = new DmDa<T>();
+                dataAccess.Add(lists);
+            }
         }
 
-
-        public bool Delete(List<int> list)
+        internal List<T> GetList<T>() where T : IDb
         {
-            var ids = (list.Select(p => new BsonValue(p))).ToArray();
-            // True only when every id in the list was deleted; duplicate ids in the list make the
-            // counts differ.
-            return Db(db => db.DeleteMany(Query.In("_id", ids)) == list.Count);
+            DmDa<T> dataAccess = new DmDa<T>();
+            return dataAccess.GetList();
+        }
+
+        internal bool DeleteBulk<T>(List<T> lists) where T : IDb
+        {
+            if (lists == null || lists.Count == 0)
+                return true;
+            // Only the _id values are used; the rest of each entity is ignored.
+            var ids = lists.Select(p => p._id).ToList();
+            return Delete<T>(ids);
+
+        }
+        internal bool Delete<T>(List<int> ids) where T : IDb
+        {
+            if (ids == null || ids.Count == 0)
+                return true;
+            DmDa<T> dataAccess = new DmDa<T>();
+            var listAll = dataAccess.GetList();
+            // Keeps only ids that exist, each once, so the exact-count check in DmDa<T>.Delete can
+            // hold.
+            var listNew = ids.Join(listAll, p => p, p => p._id, (p, q) => p).Distinct().ToList();
+            // When none of the ids exist, there is nothing to delete and the result is true.
+            return  listNew.Count <= 0 || dataAccess.Delete(listNew);
         }
 
         /// <summary>
         /// 按发送模式查询数据
         /// </summary>
-        internal List<T> GetListByTypeEnum(Tem typeEnum)
+        internal List<D33> GetListByTypeEnum(Tem typeEnum)
         {
-            var type = (int)typeEnum;
-            return Db(db =>
-            {
-                // Filters on the field named by Qk.Ne, compared against the enum's int value.
-                return db.Find(Query.EQ(Qk.Ne, type)).ToList();
-            });
+            DmDa<D33> dataAccess = new DmDa<D33>();
+            // Newest CreateDate first.
+            return dataAccess.GetListByTypeEnum(typeEnum).OrderByDescending(p => p.CreateDate).ToList();
         }
     }
 }
