@@ -32,17 +32,10 @@ namespace Tool.DataAccess
             {
                 using (var db = new LiteDatabase(ConnectionString, null))
                 {
-                    var dbV = db.GetCollection<T>();
-                    try
-                    {
-                        // Any exception from the action reaches the caller, so a failed write is
-                        // not taken for a successful one.
-                        action.Invoke(dbV);
-                    }
-                    catch (Exception)
-                    {
-                        throw;
-                    }
+                    var collection = db.GetCollection<T>();
+                    // Any exception from the action reaches the caller, so a failed write is not
+                    // taken for a successful one.
+                    action.Invoke(collection);
                 }
             }
         }
@@ -53,17 +46,10 @@ namespace Tool.DataAccess
             {
                 using (var db = new LiteDatabase(ConnectionString, null))
                 {
-                    var dbV = db.GetCollection<T>();
-                    try
-                    {
-                        return func.Invoke(dbV);
-                    }
-                    catch (Exception)
-                    {
-                        // On failure the exception reaches the caller, rather than false, 0 or
-                        // null, the same values as an empty or missing result.
-                        throw;
-                    }
+                    var collection = db.GetCollection<T>();
+                    // On failure the exception reaches the caller, rather than false, 0 or null,
+                    // the same values as an empty or missing result.
+                    return func.Invoke(collection);
                 }
             }
         }
@@ -150,18 +136,18 @@ namespace Tool.DataAccess
                 var defaultT = default(T);
                 // Loads the whole collection to decide which items already exist, so cost grows
                 // with stored rows.
-                var sqlite = db.FindAll().ToList();
+                var stored = db.FindAll().ToList();
                 // Items whose _id matches a stored row are updated; the rest are inserted.
-                var updateListData = listNew.Join(sqlite, p => p._id, p => p._id, (p, q) => new
+                var updateListData = listNew.Join(stored, p => p._id, p => p._id, (p, q) => new
                 {
-                    p = p,
-                    q = q
-                }).Where(m => !m.q.Equals(defaultT)).Select(m => (m.p)).ToList();
+                    p,
+                    q
+                }).Where(m => !m.q.Equals(defaultT)).Select(m => m.p).ToList();
 
                 var insertListData = listNew.GroupJoin(updateListData, ls => ls._id, ud => ud._id, (ls, temp) => new
                 {
-                    ls = ls,
-                    temp = temp
+                    ls,
+                    temp
                 }).Where(a => !a.temp.Any()).Select(a => a.ls).ToList();
 
 
