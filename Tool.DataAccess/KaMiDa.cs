@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
-using System.Linq.Expressions;
 using DwrUtility;
 using LiteDB;
 using MassTransit;
@@ -47,12 +46,12 @@ namespace Tool.DataAccess
             if (!maxId.IsNull)
             {
                 var newId = NewId.NextGuid().ToSqlGuid();
-                List<SqlGuid> idc = new List<SqlGuid>();
-                idc.Add(maxId.Value);
-                idc.Add(newId);
+                List<SqlGuid> ids = new List<SqlGuid>();
+                ids.Add(maxId.Value);
+                ids.Add(newId);
                 // A stored id newer than one made now, for instance after the clock has gone back,
                 // makes the check fail.
-                var maxNewId = idc.OrderByDescending(p => p).FirstOrDefault();
+                var maxNewId = ids.OrderByDescending(p => p).FirstOrDefault();
                 if (maxNewId != newId)
                 {
                     return false;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -59,17 +60,16 @@ namespace Tool.DataAccess
             // The type descriptor also picks up metadata declared through MetadataTypeAttribute,
             // so a Key attribute set there is honoured.
             Type t = typeof(T);
-            var metaProvider = new System.ComponentModel.DataAnnotations.
-                AssociatedMetadataTypeTypeDescriptionProvider(t);
-            var interfaceTypeDescriptor = metaProvider.GetTypeDescriptor(t);
-            if (interfaceTypeDescriptor == null)
+            var metaProvider = new AssociatedMetadataTypeTypeDescriptionProvider(t);
+            var typeDescriptor = metaProvider.GetTypeDescriptor(t);
+            if (typeDescriptor == null)
             {
                 return null;
             }
 
             object keyValue = null;
 
-            foreach (PropertyDescriptor desc in interfaceTypeDescriptor.GetProperties())
+            foreach (PropertyDescriptor desc in typeDescriptor.GetProperties())
             {
 
                 // A property named "id" in any case wins, and the search stops at the first of
@@ -80,17 +80,17 @@ namespace Tool.DataAccess
                     break;
                 }
 
-                bool IsKey = false;
+                bool isKey = false;
 
                 foreach (Attribute attr in desc.Attributes)
                 {
-                    if (attr is System.ComponentModel.DataAnnotations.KeyAttribute)
+                    if (attr is KeyAttribute)
                     {
-                        IsKey = true;
+                        isKey = true;
                         break;
                     }
                 }
-                if (IsKey)
+                if (isKey)
                 {
                     keyValue = desc.GetValue(obj);
                     break;
