@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using Tool.Common;
 
 namespace Tool.Service
 {
@@ -44,7 +44,7 @@ namespace Tool.Service
                     // A value that itself holds "=" is rejoined, e.g. "t=x=y" gives name "t" and
                     // value "x=y", and "t=ab==" gives value "ab==".
                     var name = parts[0].Trim();
-                    var valueParts = new System.Collections.Generic.List<string>();
+                    var valueParts = new List<string>();
                     for (var x = 1; x < parts.Count; x++)
                     {
                         valueParts.Add(parts[x]);

@@ -146,8 +146,7 @@ namespace Tool.Service
                 // Status and lowercased content type are recorded on the model before the timeout
                 // check, so they are set even when a response gets rejected or retried.
                 model.HttpStatusCode = (int)res.StatusCode;
-                var lower = res.ContentType?.ToLower();
-                model.ContentType = lower;
+                model.ContentType = res.ContentType?.ToLower();
 
                 if (!IsTimedOut(res))
                 {

@@ -1,14 +1,16 @@
+using DwrRestSharp;
 using RestSharp;
 using System;
+using System.Collections.Generic;
 using System.Net;
 
 namespace Tool.Service
 {
     internal class MultiUrlClient
     {
-        internal System.Collections.Generic.List<string> Urls { get; set; }
+        internal List<string> Urls { get; set; }
 
-        internal MultiUrlClient(System.Collections.Generic.List<string> urls)
+        internal MultiUrlClient(List<string> urls)
         {
             Urls = urls;
         }
@@ -35,7 +37,7 @@ namespace Tool.Service
             {
                 // Each attempt is limited to 5 seconds, so the worst case is about 5 seconds per
                 // listed URL.
-                var response = new DwrRestSharp.HttpRequest(new DwrRestSharp.HttpParam { DownloadTimeout = 5000 })
+                var response = new HttpRequest(new HttpParam { DownloadTimeout = 5000 })
                     .PostHttpRequest(url, model);
                 if (!response.IsSuccessful || response.StatusCode != HttpStatusCode.OK)
                 {
@@ -65,38 +67,38 @@ namespace Tool.Service
             return null;
         }
 
-        private static bool TryPostForBytes<T>(string url, T model, out byte[] bt) where T : class
+        private static bool TryPostForBytes<T>(string url, T model, out byte[] bytes) where T : class
         {
             try
             {
-                var response = new DwrRestSharp.HttpRequest(new DwrRestSharp.HttpParam { DownloadTimeout = 5000 })
+                var response = new HttpRequest(new HttpParam { DownloadTimeout = 5000 })
                     .PostHttpRequest(url, model);
 
                 if (!response.IsSuccessful || response.StatusCode != HttpStatusCode.OK)
                 {
-                    bt = null;
+                    bytes = null;
                     return false;
                 }
 
-                bt = response.RawBytes;
+                bytes = response.RawBytes;
                 return true;
             }
             catch (Exception)
             {
-                bt = null;
+                bytes = null;
                 return false;
             }
         }
 
         /// <summary>
-        /// Uploads the file at path p with query value s to each endpoint in turn, returning the
+        /// Uploads the file at filePath with query value s to each endpoint in turn, returning the
         /// first 200 response body. Null means none succeeded.
         /// </summary>
-        internal byte[] UploadFile(string p, string s)
+        internal byte[] UploadFile(string filePath, string s)
         {
             foreach (var item in Urls)
             {
-                if (TryUploadFile(item, p, s, out var raw))
+                if (TryUploadFile(item, filePath, s, out var raw))
                 {
                     return raw;
                 }
@@ -108,28 +110,28 @@ namespace Tool.Service
         /// This uses RestClient directly without the 5 second limit, so a slow endpoint blocks for
         /// the client default before falling back.
         /// </summary>
-        private static bool TryUploadFile(string u, string p, string s, out byte[] c)
+        private static bool TryUploadFile(string url, string filePath, string s, out byte[] bytes)
         {
             try
             {
-                var client = new RestClient(u);
+                var client = new RestClient(url);
                 var request = new RestRequest(Method.POST);
                 request.AddQueryParameter("s", s);
-                request.AddFile("_", p);
+                request.AddFile("_", filePath);
 
                 var res = client.Execute(request);
                 if (!res.IsSuccessful || res.StatusCode != HttpStatusCode.OK)
                 {
-                    c = null;
+                    bytes = null;
                     return false;
                 }
 
-                c = res.RawBytes;
+                bytes = res.RawBytes;
                 return true;
             }
             catch (Exception)
             {
-                c = null;
+                bytes = null;
                 return false;
             }
         }

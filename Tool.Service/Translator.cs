@@ -12,10 +12,10 @@ namespace Tool.Service
         private string AppId { get; }
         private string SecretKey { get; }
 
-        internal Translator(string a, string b)
+        internal Translator(string appId, string secretKey)
         {
-            AppId = a;
-            SecretKey = b;
+            AppId = appId;
+            SecretKey = secretKey;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Tool.Service
         {
             // After a failed first call, every later call is short-circuited with the saved
             // message and the text returned unchanged.
-            if (Available != null && Available == false)
+            if (Available == false)
             {
                 msg = Msg;
                 result = text;
@@ -38,18 +38,18 @@ namespace Tool.Service
             }
             try
             {
-                var x = Request(text, from, to, 1, out result, out msg);
+                var ok = Request(text, from, to, 1, out result, out msg);
                 // Only the first completed call fixes availability. A later failure does not
                 // disable the service, and an exception leaves it undecided.
                 if (Available == null)
                 {
-                    if (!x)
+                    if (!ok)
                     {
                         Msg = msg;
                     }
-                    Available = x;
+                    Available = ok;
                 }
-                return x;
+                return ok;
             }
             catch (Exception e)
             {
@@ -58,7 +58,7 @@ namespace Tool.Service
             }
         }
 
-        private bool Request(string text, string from, string to, int next, out string result, out string msg)
+        private bool Request(string text, string from, string to, int attempt, out string result, out string msg)
         {
             // The salt comes from tick time, and the sign is the lowercase MD5 of appId, text,
             // salt and key concatenated in exactly that order. Changing the order breaks the
@@ -90,14 +90,14 @@ namespace Tool.Service
                 }
                 if (obj.error_code != 52000)
                 {
-                    // 52001 is retried. With next starting at 1, this allows at most four attempts
+                    // 52001 is retried. With attempt starting at 1, this allows at most four attempts
                     // in total: 1, 2, 3 and 4.
                     if (obj.error_code == 52001)
                     {
-                        next++;
-                        if (next < 5)
+                        attempt++;
+                        if (attempt < 5)
                         {
-                            return Request(text, from, to, next, out result, out msg);
+                            return Request(text, from, to, attempt, out result, out msg);
                         }
                     }
                     result = text;
@@ -121,10 +121,10 @@ namespace Tool.Service
             }
         }
 
-        private static bool Fail(string a, out string msg, Exception b = null)
+        private static bool Fail(string message, out string msg, Exception exception = null)
         {
-            msg = Ro.Xe + a;
-            Loh.Log(msg, b);
+            msg = Ro.Xe + message;
+            Loh.Log(msg, exception);
             return false;
         }
     }
