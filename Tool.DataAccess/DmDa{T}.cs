@@ -21,7 +21,7 @@ namespace Tool.DataAccess
 
         public bool Delete(List<int> list)
         {
-            var ids = (list.Select(p => new BsonValue(p))).ToArray();
+            var ids = list.Select(p => new BsonValue(p)).ToArray();
             // True only when every id in the list was deleted; duplicate ids in the list make the
             // counts differ.
             return Db(db => db.DeleteMany(Query.In("_id", ids)) == list.Count);
